@@ -1,0 +1,20 @@
+namespace Final_Project.Models
+{
+    using System.Data.Entity;
+    using System.Data.Entity.Infrastructure;
+    
+    public partial class Database1Entities : DbContext
+    {
+        public Database1Entities()
+            : base("name=Database1Entities")
+        {
+        }
+    
+        protected override void OnModelCreating(DbModelBuilder modelBuilder)
+        {
+            throw new UnintentionalCodeFirstException();
+        }
+    
+        public DbSet<User> Users { get; set; }
+    }
+}
