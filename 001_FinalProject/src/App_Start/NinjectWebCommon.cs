@@ -7,6 +7,8 @@ using Ninject;
 using Ninject.Web.Common;
 using Final_Project.Models;
 
+[assembly: PreApplicationStartMethod(typeof(Final_Project.App_Start.NinjectWebCommon), "Start")]
+
 namespace Final_Project.App_Start
 {
     public static class NinjectWebCommon 

@@ -307,7 +307,7 @@ namespace Final_Project.Controllers
                     ViewBag.collection = count;
                     ViewBag.Name = "Hello " + Session["user"] + "!";
                     var res = from s in cx.Products
-                              where s.Category.Equals("tab")
+                              where s.Category.Equals("Tab")
                               select s;
                     return View(res);
 

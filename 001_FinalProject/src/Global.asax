@@ -1,0 +1,1 @@
+<%@ Application Codebehind="Global.asax.cs" Inherits="Final_Project.MvcApplication" Language="C#" %>
