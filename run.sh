@@ -19,10 +19,10 @@ install() {
 
 database() {
     pg_ctlcluster 15 main start 2>/dev/null || true
-    psql() { su postgres -c "psql -qtAc \"$1\""; }
-    [ "$(psql "SELECT 1 FROM pg_roles WHERE rolname = 'shop'")" = 1 ] || psql "CREATE ROLE shop LOGIN PASSWORD 'shop'"
-    [ "$(psql "SELECT 1 FROM pg_database WHERE datname = 'shop'")" = 1 ] || psql "CREATE DATABASE shop OWNER shop"
-    PGPASSWORD=shop command psql -q -h 127.0.0.1 -U shop -d shop -f "$site/schema.sql"
+    as_postgres() { su postgres -c "psql -qtAc \"$1\""; }
+    [ "$(as_postgres "SELECT 1 FROM pg_roles WHERE rolname = 'shop'")" = 1 ] || as_postgres "CREATE ROLE shop LOGIN PASSWORD 'shop'"
+    [ "$(as_postgres "SELECT 1 FROM pg_database WHERE datname = 'shop'")" = 1 ] || as_postgres "CREATE DATABASE shop OWNER shop"
+    PGPASSWORD=shop psql -q -h 127.0.0.1 -U shop -d shop -f "$site/schema.sql"
 }
 
 serve() {

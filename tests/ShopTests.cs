@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Net;
 using System.Net.Http;
 using Npgsql;
@@ -90,8 +91,8 @@ namespace Tests
 
             var signup = browser.PostAsync("Account/Signup", new FormUrlEncodedContent(new[]
             {
-                new System.Collections.Generic.KeyValuePair<string, string>("email", email),
-                new System.Collections.Generic.KeyValuePair<string, string>("password", "pw")
+                new KeyValuePair<string, string>("email", email),
+                new KeyValuePair<string, string>("password", "pw")
             })).Result;
 
             Assert.Equal("/", signup.Headers.Location.OriginalString);
@@ -136,6 +137,7 @@ namespace Tests
             Assert.DoesNotContain(title, Page("Account/get_products?category=Mobile"));
             var updated = Page("Account/getSearchData?id=Tablet%20" + unique);
             Assert.Contains("\"price\":\"99\",\"link\":\"" + unique + ".png\",\"Category\":\"Tab\"", updated);
+            Assert.Contains("Tablet " + unique, Page("Home/Tab"));
 
             Assert.Equal("/Account/Admin_Panel", RedirectOf("Account/Delete"));
             Assert.Equal("false", Page("Account/getSearchData?id=Tablet%20" + unique));
@@ -149,7 +151,6 @@ namespace Tests
             var desktop = AddProduct("Desktop", "Desktop " + unique, "45");
             RedirectOf("Account/Logout");
             RedirectOf("Home/Logout");
-            Assert.Equal("/", RedirectOf("Home/Camera"));
             Assert.Equal("/Account/Signin", RedirectOf("Home/Desktop", false));
             Assert.Equal("/", RedirectOf("Home/Camera", false));
 
