@@ -74,7 +74,7 @@ case "$1" in
         dotnet build "$root/stubs/GracenoteSite" -v q -nologo
         dotnet build "$root/002_allassemblies/src/example" -v q -nologo
         mono "$root/stubs/GracenoteSite/bin/Debug/net48/GracenoteSite.exe" 8081 & pids+=($!)
-        until (echo > /dev/tcp/127.0.0.1/8081) 2>/dev/null; do sleep 0.2; done
+        until curl -sf -o /dev/null -x http://127.0.0.1:8081 "http://www.gracenote.com/search/?query=&search_type=album"; do sleep 0.2; done
         http_proxy=http://127.0.0.1:8081 mono "$root/002_allassemblies/src/example/bin/Debug/net48/example.exe" "$2" "$3"
         ;;
     *)
