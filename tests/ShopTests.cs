@@ -54,16 +54,21 @@ namespace Tests
             Assert.Equal("true", Page("Account/Check_For_Admin?mail=" + Admin + "&pass=" + AdminPassword));
         }
 
-        private string AddProduct(string category, string title, string price)
+        private string PostProduct(string file, string category, string title, string price)
         {
             var form = new MultipartFormDataContent
             {
-                { new ByteArrayContent(new byte[] { 1, 2, 3 }), "file", unique + ".png" },
+                { new ByteArrayContent(new byte[] { 1, 2, 3 }), "file", file },
                 { new StringContent(category), "c" }, { new StringContent(title), "t" },
                 { new StringContent("made for a test"), "d" }, { new StringContent(price), "p" }
             };
             var request = new HttpRequestMessage(HttpMethod.Post, "Account/Save_Product") { Content = form };
-            Assert.Equal("/Account/Admin_Panel", browser.SendAsync(request).Result.Headers.Location.OriginalString);
+            return browser.SendAsync(request).Result.Headers.Location.OriginalString;
+        }
+
+        private string AddProduct(string category, string title, string price)
+        {
+            Assert.Equal("/Account/Admin_Panel", PostProduct(unique + ".png", category, title, price));
             var found = Page("Account/getSearchData?id=" + Uri.EscapeDataString(title));
             return found.Substring(6, found.IndexOf(',') - 6);
         }
@@ -108,11 +113,15 @@ namespace Tests
         {
             Assert.Equal("false", Page("Account/Check_For_Admin?mail=" + Admin + "&pass=wrong"));
             Assert.Equal("/Account/Signin", RedirectOf("Account/Add_Product"));
+            Assert.Equal("/Account/Signin", PostProduct(unique + ".png", "Mobile", "Phone " + unique, "1"));
 
             SignInAsAdmin();
 
             Assert.Contains("Hello " + Admin + "!", Page("Account/Admin_Panel"));
             Assert.Contains("action=\"/Account/Save_Product\"", Page("Account/Add_Product"));
+            Assert.Equal("/Account/Add_Product", PostProduct(unique + ".txt", "Mobile", "Phone " + unique, "1"));
+            Assert.Equal(HttpStatusCode.NotFound, Get("images/" + unique + ".txt").StatusCode);
+            Assert.Equal("false", Page("Account/getSearchData?id=Phone%20" + unique));
             Assert.Equal("/Account/Signin", RedirectOf("Account/Update_Product", false));
             Assert.Equal("/Account/Signin", RedirectOf("Account/Logout"));
             Assert.Equal("/Account/Signin", RedirectOf("Account/Delete_Product"));
@@ -131,7 +140,13 @@ namespace Tests
             Assert.Equal("false", Page("Account/getSearchData?id=nothing" + unique));
             Assert.Contains("<h1>" + title + "</h1>", Page("Account/show?link=x.png&title=" + title + "&description=d&price=1&cat=Mobile"));
 
+            var other = new ShopTests();
+            Assert.Equal("/Account/Signin", other.RedirectOf("Account/Delete"));
+            other.SignInAsAdmin();
+            other.AddProduct("Laptop", "Laptop " + unique, "10");
             Assert.Contains("\"Id\":" + id + ",", Page("Account/getItem?id=" + Uri.EscapeDataString(title)));
+            other.Page("Account/getItem?id=Laptop%20" + unique);
+            Assert.Equal("/Account/Signin", new ShopTests().RedirectOf("Account/Update?update_title=x&update_desc=x&update_price=1&update_category=Tab"));
             Assert.Equal("/Account/Admin_Panel", RedirectOf("Account/Update?update_title=Tablet%20" + unique
                 + "&update_desc=changed&update_price=99&update_category=Tab"));
             Assert.DoesNotContain(title, Page("Account/get_products?category=Mobile"));
@@ -141,6 +156,7 @@ namespace Tests
 
             Assert.Equal("/Account/Admin_Panel", RedirectOf("Account/Delete"));
             Assert.Equal("false", Page("Account/getSearchData?id=Tablet%20" + unique));
+            Assert.Contains("Laptop " + unique, Page("Account/get_products?category=Laptop"));
         }
 
         [Fact]
@@ -148,7 +164,7 @@ namespace Tests
         {
             SignInAsAdmin();
             var camera = AddProduct("Camera", "Camera " + unique, "300");
-            var desktop = AddProduct("Desktop", "Desktop " + unique, "45");
+            var desktop = AddProduct("Desktop", "Desktop " + unique, "45.50");
             RedirectOf("Account/Logout");
             RedirectOf("Home/Logout");
             Assert.Equal("/Account/Signin", RedirectOf("Home/Desktop", false));
@@ -167,7 +183,8 @@ namespace Tests
             Assert.Equal("/Home/Desktop", RedirectOf("Home/Add_To_Cart/" + desktop));
             Assert.Contains("Items 2", Page("Home/Desktop"));
             Assert.Contains("Desktop " + unique, Page("Home/Checkout"));
-            Assert.Contains("Total: 345", Page("Home/Buy"));
+            Assert.Contains("Total: 345.50", Page("Home/Buy"));
+            Assert.Contains("Total: 0", new ShopTests().Page("Home/Buy"));
 
             Assert.Equal("/", RedirectOf("Home/Logout"));
             Assert.Contains("Total: 0", Page("Home/Buy"));

@@ -115,9 +115,17 @@ namespace Final_Project.Controllers
         }
         public ActionResult Save_Product(HttpPostedFileBase file)
         {
+            if (Session["UN"] == null)
+            {
+                return RedirectToAction("Signin");
+            }
             if (file != null)
             {
                  string _FileName = System.IO.Path.GetFileName(file.FileName);
+                if (!new[] { ".png", ".jpg", ".jpeg", ".gif", ".bmp", ".webp" }.Contains(System.IO.Path.GetExtension(_FileName).ToLowerInvariant()))
+                {
+                    return RedirectToAction("Add_Product");
+                }
                 string _path = Server.MapPath("~/images/" + _FileName);
                 file.SaveAs(_path);
                 Product p = new Product();
@@ -145,7 +153,7 @@ namespace Final_Project.Controllers
        
             return Json(list, JsonRequestBehavior.AllowGet);
         }
-        static int updateId = 0;
+        int updateId { get { return (int)(Session["updateId"] ?? 0); } set { Session["updateId"] = value; } }
         public ActionResult Update_Product()
         {
             string referrerUrl = Request.ServerVariables["HTTP_REFERER"];
@@ -167,7 +175,7 @@ namespace Final_Project.Controllers
 
             return View();
         }
-        static Product update;
+        Product update { get { return (Product)Session["update"]; } set { Session["update"] = value; } }
         public JsonResult getItem()
         {
             string id = Request["id"];
@@ -185,6 +193,10 @@ namespace Final_Project.Controllers
         }
         public ActionResult Update()
         {
+            if (Session["UN"] == null)
+            {
+                return RedirectToAction("Signin");
+            }
 
             Product obj=new Product();
             obj.Category = Request["update_category"];
@@ -224,6 +236,10 @@ namespace Final_Project.Controllers
 
         public ActionResult Delete()
         {
+            if (Session["UN"] == null)
+            {
+                return RedirectToAction("Signin");
+            }
             int res = obj1.Delete(updateId);
 
             if (res == 0)

@@ -9,8 +9,8 @@ namespace Final_Project.Controllers
 {
     public class HomeController : Controller
     {
-        static int count = 0;
-        static List<Product> list = new List<Product>();
+        int count = 0;
+        List<Product> list { get { return (List<Product>)(Session["cart"] ?? (Session["cart"] = new List<Product>())); } }
         IStore obj;
         Database1Entities3 cx = new Database1Entities3();
         public HomeController(IStore o)
@@ -434,10 +434,10 @@ namespace Final_Project.Controllers
         public ActionResult Buy()
         {
            
-            int total = 0;
+            decimal total = 0;
             foreach (var item in list)
             {
-                total += int.Parse(item.price);
+                total += decimal.Parse(item.price, System.Globalization.CultureInfo.InvariantCulture);
             }
             ViewBag.total =total;
             return View();
