@@ -9,10 +9,10 @@ namespace Final_Project.Controllers
 {
     public class AccountController : Controller
     {
-        IStore obj1;
-        public AccountController(IStore obj)
+        IStore store;
+        public AccountController(IStore store)
         {
-            this.obj1 = obj;
+            this.store = store;
         }
 
         public ViewResult Admin_Panel()
@@ -24,7 +24,7 @@ namespace Final_Project.Controllers
         
         public ActionResult getSearchData()
         {
-            List<Product> list=obj1.getData(Request["id"]);
+            List<Product> list=store.getData(Request["id"]);
             if(list.Count()==0)
             {
                 return Json(false, JsonRequestBehavior.AllowGet);
@@ -56,7 +56,7 @@ namespace Final_Project.Controllers
         {
             string id = Request["id"];
 
-            bool b = obj1.Check2(id);
+            bool b = store.Check2(id);
 
             return Json(b, JsonRequestBehavior.AllowGet);
         }
@@ -73,7 +73,7 @@ namespace Final_Project.Controllers
                 admin.Email = id;
                 admin.Password = pass;
                 
-                bool x = obj1.Check_For_Admin(admin);
+                bool x = store.Check_For_Admin(admin);
                 if (x)
                 {
                     Session["UN"] = id;
@@ -103,7 +103,7 @@ namespace Final_Project.Controllers
         public JsonResult get_list()
         {
             string x = Request["id"];
-            List<Product> list=obj1.get_list(x);
+            List<Product> list=store.get_list(x);
 
             List<string> arr = new List<string>();
             
@@ -135,7 +135,7 @@ namespace Final_Project.Controllers
                 p.description = Request.Form["d"];
                 p.price = Request.Form["p"];
                 p.link = _FileName;
-                int x = obj1.Save_Product(p);
+                int x = store.Save_Product(p);
                 if (x == 0)
                 {
                     return RedirectToAction("Add_Product");
@@ -149,7 +149,7 @@ namespace Final_Project.Controllers
         {
             string cat = Request["category"];
             
-            List<Product> list=  obj1.get_products(cat);
+            List<Product> list=  store.get_products(cat);
        
             return Json(list, JsonRequestBehavior.AllowGet);
         }
@@ -180,7 +180,7 @@ namespace Final_Project.Controllers
         {
             string id = Request["id"];
 
-            List<Product> item = obj1.getItem(id);
+            List<Product> item = store.getItem(id);
             Product p = item.First();
             updateId = p.Id;
             update = item.First();
@@ -188,7 +188,7 @@ namespace Final_Project.Controllers
         }
         public ActionResult Signup(User obj)
         {
-            obj1.Signup(obj);
+            store.Signup(obj);
             return RedirectToAction("Index", "Home");
         }
         public ActionResult Update()
@@ -209,7 +209,7 @@ namespace Final_Project.Controllers
                 obj.link = Request["update_image"];
             obj.price = Request["update_price"];
             obj.title = Request["update_title"];
-            int res = obj1.Update(updateId,obj);
+            int res = store.Update(updateId,obj);
             if (res == 0)
             {
                 return RedirectToAction("Update_Product");
@@ -240,7 +240,7 @@ namespace Final_Project.Controllers
             {
                 return RedirectToAction("Signin");
             }
-            int res = obj1.Delete(updateId);
+            int res = store.Delete(updateId);
 
             if (res == 0)
             {

@@ -11,11 +11,11 @@ namespace Final_Project.Controllers
     {
         int count = 0;
         List<Product> list { get { return (List<Product>)(Session["cart"] ?? (Session["cart"] = new List<Product>())); } }
-        IStore obj;
+        IStore store;
         Database1Entities3 cx = new Database1Entities3();
-        public HomeController(IStore o)
+        public HomeController(IStore store)
         {
-            this.obj = o;
+            this.store = store;
         }
         // GET: Home
         public ActionResult Index()
