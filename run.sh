@@ -18,7 +18,9 @@ install() {
 }
 
 database() {
-    pg_ctlcluster 15 main start 2>/dev/null || true
+    # a socket lock left by an unclean stop can block the start: drop it while the cluster is down, then start again
+    pg_ctlcluster 15 main start 2>/dev/null || pg_ctlcluster 15 main status >/dev/null 2>&1 ||
+        { rm -f /var/run/postgresql/.s.PGSQL.5432.lock; pg_ctlcluster 15 main start; }
     as_postgres() { su postgres -c "psql -qtAc \"$1\""; }
     [ "$(as_postgres "SELECT 1 FROM pg_roles WHERE rolname = 'shop'")" = 1 ] || as_postgres "CREATE ROLE shop LOGIN PASSWORD 'shop'"
     [ "$(as_postgres "SELECT 1 FROM pg_database WHERE datname = 'shop'")" = 1 ] || as_postgres "CREATE DATABASE shop OWNER shop"
